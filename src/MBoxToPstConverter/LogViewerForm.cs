@@ -1,4 +1,3 @@
-using MBoxToPstConverter.Localization;
 using System;
 using System.Drawing;
 using System.IO;
@@ -229,7 +228,7 @@ namespace MBoxToPstConverter
             _btnClose = new Button();
             _btnClose.Text = "Close";
             _btnClose.Size = new Size(88, 30);
-            _btnClose.Location = new Point(12, 46);
+            _btnClose.Location = new Point(ClientSize.Width - _btnClose.Width - 12, 46);
             _btnClose.Click += delegate { Close(); };
 
             this.Resize += delegate

@@ -3,8 +3,6 @@ using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
 using Aspose.Email;
-using Aspose.Email.Storage.Pst;
-using Aspose.Email.Mapi;
 using Aspose.Email.Storage.Mbox;
 namespace MBoxToPstConverter
 {
