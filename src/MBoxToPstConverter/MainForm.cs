@@ -18,7 +18,6 @@ namespace MBoxToPstConverter
         private ToolStripMenuItem _mnuLanguage;
         private ToolStrip _ribbon;
         private ListView _lstMessages;
-        private TabControl _tabPreview;
         private TextBox _txtHeaders;
         private TextBox _txtBody;
         private TextBox _txtAnalysis;
@@ -89,19 +88,19 @@ namespace MBoxToPstConverter
             _txtBody = CreatePreviewBox();
             _txtAnalysis = CreatePreviewBox();
             _txtAnalysis.WordWrap = true;
-            _tabPreview = new TabControl();
-            _tabPreview.Dock = DockStyle.Fill;
-            _tabPreview.TabPages.Add(CreatePreviewPage(Lang.T("Headers"), _txtHeaders));
-            _tabPreview.TabPages.Add(CreatePreviewPage(Lang.T("Plain text view"), _txtBody));
-            _tabPreview.TabPages.Add(CreatePreviewPage(Lang.T("Analysis"), _txtAnalysis));
+            TabControl tabPreview = new TabControl();
+            tabPreview.Dock = DockStyle.Fill;
+            tabPreview.TabPages.Add(CreatePreviewPage(Lang.T("Headers"), _txtHeaders));
+            tabPreview.TabPages.Add(CreatePreviewPage(Lang.T("Plain text view"), _txtBody));
+            tabPreview.TabPages.Add(CreatePreviewPage(Lang.T("Analysis"), _txtAnalysis));
 
             SplitContainer split = new SplitContainer();
             split.Dock = DockStyle.Fill;
             split.Panel1.Controls.Add(_lstMessages);
-            split.Panel2.Controls.Add(_tabPreview);
-            PreviewTabStyle.Apply(_tabPreview);
+            split.Panel2.Controls.Add(tabPreview);
+            PreviewTabStyle.Apply(tabPreview);
             // The strip docks at the top first, so the pages fill only the room below it.
-            _tabPreview.BringToFront();
+            tabPreview.BringToFront();
 
             StatusStrip status = new StatusStrip();
             _lblStatus = new ToolStripStatusLabel(Lang.T("Ready"));
