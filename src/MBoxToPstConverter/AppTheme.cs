@@ -241,8 +241,8 @@ namespace MBoxToPstConverter
 
             header.Controls.Add(title);
             form.Controls.Add(header);
-            // Front of the z-order, so the bar paints over any child it overlaps.
-            header.BringToFront();
+            // Back of the z-order, so the bar docks first and sits above the dialog's own docked bars.
+            header.SendToBack();
         }
 
         /// <summary>

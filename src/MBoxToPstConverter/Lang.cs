@@ -425,6 +425,7 @@ namespace MBoxToPstConverter
             sb.AppendLine("Create Index CSV=Index-CSV erstellen");
             sb.AppendLine("HTML Options=HTML-Optionen");
             sb.AppendLine("Save Attachments Folder=Anhänge-Ordner speichern");
+            sb.AppendLine("messages=Nachrichten");
             return sb.ToString();
         }
     }

@@ -131,6 +131,28 @@ namespace MBoxToPstConverter.Tests
         }
 
         [Fact]
+        public void ApplyDialogPutsTheHeaderAboveDockedBars()
+        {
+            using (Form form = new Form())
+            {
+                form.ClientSize = new Size(300, 200);
+                Panel bar = new Panel();
+                bar.Dock = DockStyle.Top;
+                bar.Height = 30;
+                bar.Controls.Add(new Button());
+                form.Controls.Add(new TextBox { Multiline = true, Dock = DockStyle.Fill });
+                form.Controls.Add(bar);
+
+                AppTheme.ApplyDialog(form);
+                form.PerformLayout();
+
+                Control header = form.Controls["appThemeHeader"];
+                Assert.Equal(0, header.Top);
+                Assert.Equal(header.Bottom, bar.Top);
+            }
+        }
+
+        [Fact]
         public void MessageBoxButtonsAndTheirAnswers()
         {
             var cases = new[]
