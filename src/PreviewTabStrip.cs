@@ -54,9 +54,22 @@ internal sealed class PreviewTabStrip : Panel
 
         // Tab additions, removals and selection changes can all alter which tabs fit, so each one
         // triggers a fresh overflow layout.
-        _tabs.SelectedIndexChanged += delegate { Invalidate(); LayoutOverflow(); };
-        _tabs.ControlAdded += delegate { Invalidate(); LayoutOverflow(); };
-        _tabs.ControlRemoved += delegate { Invalidate(); LayoutOverflow(); };
+        _tabs.SelectedIndexChanged += OnTabsChanged;
+        _tabs.ControlAdded += OnTabsChanged;
+        _tabs.ControlRemoved += OnTabsChanged;
+        // The caller keeps the TabControl, so a disposed strip unhooks from it and lets go of
+        // its menu and fonts, which are not among its controls.
+        Font stripFont = Font;
+        Font moreFont = _btnMore.Font;
+        Disposed += delegate
+        {
+            _tabs.SelectedIndexChanged -= OnTabsChanged;
+            _tabs.ControlAdded -= OnTabsChanged;
+            _tabs.ControlRemoved -= OnTabsChanged;
+            _menu.Dispose();
+            moreFont.Dispose();
+            stripFont.Dispose();
+        };
         Resize += delegate { LayoutOverflow(); Invalidate(); };
         MouseMove += OnMouseMove;
         MouseLeave += delegate { _hover = -1; Invalidate(); };
@@ -64,6 +77,12 @@ internal sealed class PreviewTabStrip : Panel
         // ClientSize can be zero before the handle exists, so layout runs again once the handle is
         // created.
         HandleCreated += delegate { LayoutOverflow(); };
+    }
+
+    private void OnTabsChanged(object sender, EventArgs e)
+    {
+        Invalidate();
+        LayoutOverflow();
     }
 
     /// <summary>

@@ -44,6 +44,7 @@ internal static class PreviewTabStyle
         strip.Height = 34;
 
         tabs.Parent.Controls.Add(strip);
-        strip.BringToFront();
+        // Just behind the TabControl in the z-order, so the strip docks before it and sits above it.
+        tabs.Parent.Controls.SetChildIndex(strip, tabs.Parent.Controls.GetChildIndex(tabs) + 1);
     }
 }

@@ -571,6 +571,8 @@ namespace MBoxToPstConverter
             {
                 components.Dispose();
             }
+            // The tooltip is not in components, so it is let go here.
+            if (disposing) _repairToolTip.Dispose();
             base.Dispose(disposing);
         }
 

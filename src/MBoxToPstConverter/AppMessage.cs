@@ -70,6 +70,9 @@ namespace MBoxToPstConverter
             _picIcon.Location = new Point(18, 22);
             _picIcon.SizeMode = PictureBoxSizeMode.CenterImage;
             _picIcon.Image = MakeIcon(icon);
+            // A PictureBox does not dispose its image, so the drawn icon goes with the dialog.
+            Image iconImage = _picIcon.Image;
+            Disposed += (s, e) => iconImage.Dispose();
             content.Controls.Add(_picIcon);
             _lblMessage = new Label();
             _lblMessage.AutoSize = false;

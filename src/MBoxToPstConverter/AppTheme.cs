@@ -218,11 +218,17 @@ namespace MBoxToPstConverter
                 form.ClientSize = new Size(form.ClientSize.Width, form.ClientSize.Height + 40);
 
                 // The snapshot is taken before the header is added, so the header itself is never
-                // shifted.
+                // shifted. The resize has already moved bottom-anchored controls down, and
+                // stretched those anchored to both edges, so these only give up the top 40.
                 Control[] children = new Control[form.Controls.Count];
                 form.Controls.CopyTo(children, 0);
                 for (int i = 0; i < children.Length; i++)
-                    children[i].Top += 40;
+                {
+                    if ((children[i].Anchor & AnchorStyles.Bottom) == 0)
+                        children[i].Top += 40;
+                    else if ((children[i].Anchor & AnchorStyles.Top) != 0)
+                        children[i].SetBounds(0, children[i].Top + 40, 0, children[i].Height - 40, BoundsSpecified.Y | BoundsSpecified.Height);
+                }
             }
 
             Panel header = new Panel();

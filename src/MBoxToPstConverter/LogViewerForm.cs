@@ -211,12 +211,19 @@ namespace MBoxToPstConverter
             {
                 try
                 {
-                    SaveFileDialog sfd = new SaveFileDialog();
-                    sfd.Filter = "Text Files (*.txt)|*.txt|Log Files (*.log)|*.log|All Files (*.*)|*.*";
-                    sfd.FileName = "filtered_log_" + DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss") + ".log";
-                    if (sfd.ShowDialog() == DialogResult.OK) File.WriteAllText(sfd.FileName, _txtLog.Text ?? string.Empty, Encoding.UTF8);
+                    using (SaveFileDialog sfd = new SaveFileDialog())
+                    {
+                        sfd.Filter = "Text Files (*.txt)|*.txt|Log Files (*.log)|*.log|All Files (*.*)|*.*";
+                        sfd.FileName = "filtered_log_" + DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss") + ".log";
+                        if (sfd.ShowDialog() == DialogResult.OK) File.WriteAllText(sfd.FileName, _txtLog.Text ?? string.Empty, Encoding.UTF8);
+                    }
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    // A file that cannot be written is reported, so a failed export is not taken
+                    // for a saved one.
+                    AppMessage.Show(Lang.T("Failed to export log:") + " " + ex.Message, Lang.T("Export"), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }
             };
 
             _btnOpenFolder = new Button();

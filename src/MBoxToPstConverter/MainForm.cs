@@ -99,8 +99,6 @@ namespace MBoxToPstConverter
             split.Panel1.Controls.Add(_lstMessages);
             split.Panel2.Controls.Add(tabPreview);
             PreviewTabStyle.Apply(tabPreview);
-            // The strip docks at the top first, so the pages fill only the room below it.
-            tabPreview.BringToFront();
 
             StatusStrip status = new StatusStrip();
             _lblStatus = new ToolStripStatusLabel(Lang.T("Ready"));

@@ -50,6 +50,7 @@ namespace MBoxToPstConverter
         /// </summary>
         public static void ReadMboxEmailBlocksBinarySafe(string mboxPath, Func<MboxEmailBlock, bool> onBlock)
         {
+            int blocksEmitted = 0;
             try
             {
                 // A null callback or missing file returns without logging or calling the fallback.
@@ -93,7 +94,6 @@ namespace MBoxToPstConverter
                         return;
                     }
 
-                    int blocksEmitted = 0;
                     // Each pass emits the message between one separator line and the next; sep
                     // always moves forward, because nextSep is searched from bodyStart, which lies
                     // past sep.
@@ -147,9 +147,11 @@ namespace MBoxToPstConverter
                                         CopyAndUnescapeMboxRdRangeToFile(fs, bodyStart, rawSpan, tmpSlice);
                                         // Whatever consumes the block must delete the temp file;
                                         // this method deletes it only when the copy throws.
+                                        // Counted before the call, so a stop or a throw in it is
+                                        // never followed by the line fallback.
+                                        blocksEmitted++;
                                         if (!onBlock(new MboxEmailBlock { Offset = bodyStart, RawBytes = null, PreparedEmlPath = tmpSlice }))
                                             break;
-                                        blocksEmitted++;
                                     }
                                     catch (Exception ex)
                                     {
@@ -192,10 +194,9 @@ namespace MBoxToPstConverter
                                     // message as it was before archiving.
                                     raw = UnescapeMboxRdBody(raw);
 
+                                    blocksEmitted++;
                                     if (!onBlock(new MboxEmailBlock { Offset = bodyStart, RawBytes = raw }))
                                         break;
-
-                                    blocksEmitted++;
                                 }
                             }
                         }
@@ -204,8 +205,7 @@ namespace MBoxToPstConverter
                     }
 
                     // If separators were found but nothing was emitted, the whole file is read
-                    // again with the line reader, so a message may reach onBlock through both
-                    // readers.
+                    // again with the line reader.
                     if (blocksEmitted == 0)
                     {
                         bool usedLine = false;
@@ -233,12 +233,12 @@ namespace MBoxToPstConverter
             }
             catch (Exception ex)
             {
-                // After an unexpected error the line reader restarts from the beginning, so
-                // messages already delivered may be delivered again.
+                // After an unexpected error the line reader restarts from the beginning, but only
+                // when no message was delivered yet, so none is delivered twice.
                 bool usedLine = false;
                 try
                 {
-                    usedLine = ReadMboxEmailBlocksLineFallback(mboxPath, onBlock);
+                    usedLine = blocksEmitted == 0 && ReadMboxEmailBlocksLineFallback(mboxPath, onBlock);
                 }
                 catch
                 {
@@ -538,6 +538,7 @@ namespace MBoxToPstConverter
                             line.Position = 0;
                             line.CopyTo(outFs);
                             line.SetLength(0);
+                            outFs.WriteByte((byte)bc);
                             while (fs.Position < end)
                             {
                                 int bc2b = fs.ReadByte();

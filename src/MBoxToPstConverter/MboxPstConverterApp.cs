@@ -82,8 +82,9 @@ namespace MBoxToPstConverter
                         try
                         {
                             msg.Save(prepared, new EmlSaveOptions(MailMessageSaveType.EmlFormat));
-                            // A false return from the callback stops reading at once.
-                            if (!onBlock(new MboxEmailBlock { Offset = seq, PreparedEmlPath = prepared })) return seq > 0;
+                            // A false return from the callback stops reading at once; the message
+                            // was handed over, so no other reader starts.
+                            if (!onBlock(new MboxEmailBlock { Offset = seq, PreparedEmlPath = prepared })) return true;
                             seq++;
                         }
                         catch
@@ -128,7 +129,7 @@ namespace MBoxToPstConverter
         /// skipped without advancing Offset.
         /// </summary>
         public static void ReadEmailBlocks(string maildirRoot, Func<MboxEmailBlock, bool> onBlock)
-        { if (onBlock == null) return; long offset = 0L; foreach (string store in EnumerateMaildirStores(maildirRoot)) { foreach (string sub in new[] { "cur", "new" }) { string dir = Path.Combine(store, sub); if (!Directory.Exists(dir)) continue; string[] files = Directory.GetFiles(dir); Array.Sort(files, StringComparer.OrdinalIgnoreCase); foreach (string file in files) { string prepared = Path.Combine(Path.GetTempPath(), "maildir_" + Guid.NewGuid().ToString("N") + ".eml"); try { File.Copy(file, prepared, true); if (!onBlock(new MboxEmailBlock { Offset = offset, PreparedEmlPath = prepared })) return; offset++; } catch { try { if (File.Exists(prepared)) File.Delete(prepared); } catch {} } } } } }
+        { if (onBlock == null) return; long offset = 0L; foreach (string store in EnumerateMaildirStores(maildirRoot)) { foreach (string sub in new[] { "cur", "new" }) { string dir = Path.Combine(store, sub); if (!Directory.Exists(dir)) continue; string[] files = new string[0]; try { files = Directory.GetFiles(dir); } catch {} Array.Sort(files, StringComparer.OrdinalIgnoreCase); foreach (string file in files) { string prepared = Path.Combine(Path.GetTempPath(), "maildir_" + Guid.NewGuid().ToString("N") + ".eml"); try { File.Copy(file, prepared, true); if (!onBlock(new MboxEmailBlock { Offset = offset, PreparedEmlPath = prepared })) return; offset++; } catch { try { if (File.Exists(prepared)) File.Delete(prepared); } catch {} } } } } }
         /// <summary>
         /// Breadth-first walk that yields every nested Maildir store. tmp folders are skipped
         /// because they hold partly delivered messages; the seen set keeps each path from being

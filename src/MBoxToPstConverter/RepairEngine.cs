@@ -46,13 +46,12 @@ namespace MBoxToPstConverter
 
             if (deep)
             {
-                // Content-Length is recomputed before the body is reformatted below, so it
-                // reflects the body as escaped but not after base64 rewrapping or boundary
-                // closing.
-                headers = FixContentLength(headers, body, actSb);
                 headers = FixCharsetAndTransferEncoding(headers, actSb);
                 body = FixBase64LinesIfNeeded(headers, body, actSb);
                 body = FixMultipartBoundaryIfNeeded(headers, body, actSb);
+                // Content-Length is recomputed last, so it counts the body as it is written, after
+                // base64 rewrapping and boundary closing.
+                headers = FixContentLength(headers, body, actSb);
             }
 
             // Headers and body are always rejoined with exactly one blank line, even when the body
@@ -128,14 +127,18 @@ namespace MBoxToPstConverter
                 if (string.IsNullOrEmpty(text)) return text;
                 if (text.Contains("\r\n\r\n")) return text;
 
-                // First guess: the headers end after the Content-Type line, and a blank line is
-                // inserted just after its newline.
+                // First guess: the headers end after the Content-Type line, its folded
+                // continuation lines and any headers that follow it, and a blank line is inserted
+                // just after the last newline among them.
                 int boundaryStart = text.IndexOf("Content-Type:", StringComparison.OrdinalIgnoreCase);
                 if (boundaryStart >= 0)
                 {
                     int line = text.IndexOf("\n", boundaryStart, StringComparison.Ordinal);
-                    // Skipped when Content-Type is on the last line, because there would be no
-                    // body to separate.
+                    Regex moreHeader = new Regex("\\G([ \\t]|[A-Za-z0-9-]+\\s*:)");
+                    while (line >= 0 && moreHeader.IsMatch(text, line + 1))
+                        line = text.IndexOf("\n", line + 1, StringComparison.Ordinal);
+                    // Skipped when these lines run to the end, because there would be no body to
+                    // separate.
                     if (line >= 0 && (line + 1) < text.Length)
                     {
                         text = text.Insert(line + 1, "\r\n");
@@ -240,9 +243,8 @@ namespace MBoxToPstConverter
             string h = headers ?? string.Empty;
             // Only an existing Content-Length is corrected; none is ever added.
             if (!HasHeader(h, "Content-Length")) return h;
-            // The length is counted as UTF-8, which can differ from the byte count written by the
-            // preserving encoding for non-ASCII characters.
-            int len = Encoding.UTF8.GetByteCount(body ?? string.Empty);
+            // The length is counted in the preserving encoding the body is written with.
+            int len = MimeEncoding.BytePreserving.GetByteCount(body ?? string.Empty);
             string cur = h;
             // Only whole-line numeric values are replaced; a malformed value stays as it is.
             h = Regex.Replace(h, "(?im)^Content-Length\\s*:\\s*\\d+\\s*$", "Content-Length: " + len.ToString(CultureInfo.InvariantCulture));
@@ -312,7 +314,6 @@ namespace MBoxToPstConverter
                                 int len = Math.Min(76, compact.Length - i);
                                 sb.Append(compact.Substring(i, len)).Append("\r\n");
                             }
-                            AppendAction(act, "Base64 line formatting fixed");
                             continue;
                         }
                     }
@@ -325,6 +326,8 @@ namespace MBoxToPstConverter
                 // the body's original ending.
                 if (result.EndsWith("\r\n", StringComparison.Ordinal))
                     result = result.Substring(0, result.Length - 2);
+                // Reported once, and only when some line was actually rewrapped or trimmed.
+                if (!string.Equals(result, body, StringComparison.Ordinal)) AppendAction(act, "Base64 line formatting fixed");
                 return result;
             }
             catch

@@ -117,12 +117,17 @@ namespace MBoxToPstConverter.Tests
                 button.Text = "Later";
                 button.Location = new Point(10, 10);
                 form.Controls.Add(button);
+                Button pinned = new Button();
+                pinned.Bounds = new Rectangle(10, 60, 75, 30);
+                pinned.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
+                form.Controls.Add(pinned);
 
                 AppTheme.ApplyDialog(form);
                 AppTheme.ApplyDialog(form);
 
                 Assert.Equal(140, form.ClientSize.Height);
                 Assert.Equal(50, button.Top);
+                Assert.Equal(100, pinned.Top);
                 Control header = Assert.Single(form.Controls.Cast<Control>(), c => c is Panel);
                 Assert.Equal("   Dialog", header.Controls[0].Text);
                 AppTheme.SetHeaderTitle(form, "Renamed");

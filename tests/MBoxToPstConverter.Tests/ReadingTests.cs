@@ -22,6 +22,11 @@ namespace MBoxToPstConverter.Tests
                     "From c@x Mon Jan  1 00:00:00 2024\nSubject: three\n\nlast\n");
                 List<string> blocks = TestFiles.ReadBlocks(path);
                 Assert.Equal(new[] { "Subject: one\n\nbody From here\n", "Subject: two\r\n\r\nbody\r\n", "Subject: three\n\nlast\n" }, blocks);
+
+                // A callback that asks to stop at the first message is not called again.
+                int calls = 0;
+                MboxBinaryReader.ReadMboxEmailBlocksBinarySafe(path, block => { calls++; return false; });
+                Assert.Equal(1, calls);
             }
         }
 
@@ -92,6 +97,10 @@ namespace MBoxToPstConverter.Tests
                 Assert.Contains("From body", texts[0]);
                 Assert.DoesNotContain(">From body", texts[0]);
                 Assert.Contains("Subject: Two", texts[1]);
+
+                int calls = 0;
+                MailboxReadPipeline.ReadEmailBlocks(path, block => { calls++; File.Delete(block.PreparedEmlPath); return false; });
+                Assert.Equal(1, calls);
             }
         }
 

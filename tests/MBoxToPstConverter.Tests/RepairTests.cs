@@ -45,9 +45,12 @@ namespace MBoxToPstConverter.Tests
             string actions;
             string base64 = new string('A', 200);
             string single = Repair("From: a@x\nSubject: s\nDate: x\nMessage-ID: <m>\nMIME-Version: 1.0\nContent-Type: application/octet-stream\nContent-Transfer-Encoding: base64\nContent-Length: 999\n\n" + base64 + "\n", RepairLevel.Deep, out actions);
-            Assert.Contains("Content-Length: 202\r\n", single);
+            Assert.Contains("Content-Length: 206\r\n", single);
             Assert.EndsWith("\r\n\r\n" + new string('A', 76) + "\r\n" + new string('A', 76) + "\r\n" + new string('A', 48) + "\r\n", single);
             Assert.Contains("Base64 line formatting fixed", actions);
+
+            string latin = Repair("From: a@x\nSubject: s\nDate: x\nMessage-ID: <m>\nMIME-Version: 1.0\nContent-Type: text/plain; charset=iso-8859-1\nContent-Length: 1\n\nCaf\u00e9\n", RepairLevel.Deep, out actions);
+            Assert.Contains("Content-Length: 6\r\n", latin);
 
             string multipart = Repair("From: a@x\nSubject: s\nDate: x\nMessage-ID: <m>\nMIME-Version: 1.0\nContent-Type: multipart/mixed; boundary=\"b1\"\nContent-Transfer-Encoding: 7bit\n\n--b1\nContent-Type: text/plain\n\npart\n", RepairLevel.Deep, out actions);
             Assert.Contains("Content-Transfer-Encoding: 8bit\r\n", multipart);

@@ -31,6 +31,7 @@ namespace MBoxToPstConverter.Tests
 
                 Control strip = form.Controls["previewTabStrip"];
                 Assert.Equal(new Size(0, 1), tabs.ItemSize);
+                Assert.Equal(strip.Bottom, tabs.Top);
                 tabs.SelectedIndex = 5;
                 List<int> shown = (List<int>)Call(strip, "VisibleIndexes");
                 Assert.Contains(5, shown);
