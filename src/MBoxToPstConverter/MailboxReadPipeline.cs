@@ -4,7 +4,7 @@ namespace MBoxToPstConverter
     using System.IO;
 
     /// <summary>
-    /// מסלול קריאה אחד בפרויקט: קובץ יחיד (לפי סוג התיבה שזוהה) או שורש Maildir.
+    /// The project's one read path: a single file (by the mailbox type detected) or a Maildir root.
     /// </summary>
     internal static class MailboxReadPipeline
     {
