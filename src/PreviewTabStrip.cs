@@ -104,9 +104,8 @@ internal sealed class PreviewTabStrip : Panel
             return;
         }
 
-        // This width must stay equal to _btnMore.Width (34), which is reserved on the right
-        // whenever some tabs overflow.
-        int buttonWidth = 34;
+        // The overflow button's width is reserved on the right whenever some tabs overflow.
+        int buttonWidth = _btnMore.Width;
         int available = ClientSize.Width - 8;
         int selected = Math.Max(0, _tabs.SelectedIndex);
         int total = 0;
@@ -123,14 +122,14 @@ internal sealed class PreviewTabStrip : Panel
         // the first one that does not fit. The loop stops there and does not skip ahead to a
         // smaller tab.
         available -= buttonWidth;
-        int selected_width = MeasureTabWidth(_tabs.TabPages[selected].Text);
+        int usedWidth = MeasureTabWidth(_tabs.TabPages[selected].Text);
         int visible = 1;
         for (int i = 0; i < _tabs.TabCount; i++)
         {
             if (i == selected) continue;
             int candidate = MeasureTabWidth(_tabs.TabPages[i].Text);
-            if (selected_width + candidate > available) break;
-            selected_width += candidate;
+            if (usedWidth + candidate > available) break;
+            usedWidth += candidate;
             visible++;
         }
         // At least one tab, the selected one, is always shown, even when it alone is wider than

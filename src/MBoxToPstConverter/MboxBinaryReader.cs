@@ -402,11 +402,11 @@ namespace MBoxToPstConverter
                     }
 
                     byte[] arr = lineBuf.ToArray();
-                    int l2 = arr.Length;
+                    int lineLength = arr.Length;
                     // A trailing CR is trimmed before the separator test.
-                    if (l2 > 0 && arr[l2 - 1] == 13) l2--;
+                    if (lineLength > 0 && arr[lineLength - 1] == 13) lineLength--;
 
-                    if (IsMboxSeparatorLine(arr, 0, l2))
+                    if (IsMboxSeparatorLine(arr, 0, lineLength))
                         return start;
 
                     atLineStart = true;

@@ -56,13 +56,13 @@ namespace MBoxToPstConverter
 
             // Headers and body are always rejoined with exactly one blank line, even when the body
             // is empty.
-            string fixed2 = headers + "\r\n\r\n" + body;
+            string rebuilt = headers + "\r\n\r\n" + body;
             actions = actSb.ToString().Trim();
             if (actions.Length == 0) actions = "No major repairs needed";
 
             // Uses the same preserving encoding as the decode step, so bytes the repairs did not
             // touch round-trip unchanged.
-            return MimeEncoding.PreservingStringToBytes(fixed2);
+            return MimeEncoding.PreservingStringToBytes(rebuilt);
         }
 
         private static byte[] RemoveNullBytes(byte[] data, StringBuilder act)
@@ -130,10 +130,10 @@ namespace MBoxToPstConverter
                 // First guess: the headers end after the Content-Type line, its folded
                 // continuation lines and any headers that follow it, and a blank line is inserted
                 // just after the last newline among them.
-                int boundaryStart = text.IndexOf("Content-Type:", StringComparison.OrdinalIgnoreCase);
-                if (boundaryStart >= 0)
+                int contentTypeStart = text.IndexOf("Content-Type:", StringComparison.OrdinalIgnoreCase);
+                if (contentTypeStart >= 0)
                 {
-                    int line = text.IndexOf("\n", boundaryStart, StringComparison.Ordinal);
+                    int line = text.IndexOf("\n", contentTypeStart, StringComparison.Ordinal);
                     Regex moreHeader = new Regex("\\G([ \\t]|[A-Za-z0-9-]+\\s*:)");
                     while (line >= 0 && moreHeader.IsMatch(text, line + 1))
                         line = text.IndexOf("\n", line + 1, StringComparison.Ordinal);
