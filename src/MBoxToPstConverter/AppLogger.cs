@@ -270,7 +270,7 @@ namespace MBoxToPstConverter
 
                 // Upper-bound estimate: two bytes per char plus four spare, so a 1000-char line
                 // counts as 2004 bytes even though UTF-8 ASCII needs about 1000.
-                long incomingBytes = (long)incomingChars * 2L + 4L;
+                long incomingBytes = incomingChars * 2L + 4L;
                 // Rotation happens before the write, so a part can only pass 10 MB when a single
                 // line is larger than the whole limit.
                 if (current + incomingBytes <= MaxLogFileBytes)

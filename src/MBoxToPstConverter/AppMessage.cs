@@ -146,8 +146,7 @@ namespace MBoxToPstConverter
             // Re-centres on footer resize by position in Controls, which relies on the footer
             // holding only these buttons in creation order.
             _pnlFooter.Resize += (s, e) => {
-                int total2 = captions.Length * width + (captions.Length - 1) * gap;
-                int left2 = Math.Max(12, _pnlFooter.ClientSize.Width / 2 - total2 / 2);
+                int left2 = Math.Max(12, _pnlFooter.ClientSize.Width / 2 - total / 2);
                 for (int j = 0; j < _pnlFooter.Controls.Count; j++)
                 {
                     var ctl = _pnlFooter.Controls[j];
@@ -180,10 +179,8 @@ namespace MBoxToPstConverter
                 b.FlatAppearance.BorderColor = Color.FromArgb(200, 198, 196);
             }
             b.FlatAppearance.BorderSize = 1;
-            // The copy is what the click handler captures, so each button reports its own result.
-            var captured = result;
             // Setting DialogResult also ends the modal loop; _result is what Show reads back.
-            b.Click += (s, e) => { _result = captured; DialogResult = captured; Close(); };
+            b.Click += (s, e) => { _result = result; DialogResult = result; Close(); };
             return b;
         }
 

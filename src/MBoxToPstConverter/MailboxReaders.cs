@@ -36,7 +36,7 @@ namespace MBoxToPstConverter
             /// array if the file ends or shrinks first.
             /// </summary>
             private static byte[] ReadHead(string path, int maxBytes)
-            { using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete)) { int len = (int)Math.Min((long)maxBytes, Math.Max(0L, fs.Length)); byte[] buf = new byte[len]; int read = 0; while (read < len) { int n = fs.Read(buf, read, len - read); if (n <= 0) break; read += n; } if (read == len) return buf; byte[] cut = new byte[read]; Buffer.BlockCopy(buf, 0, cut, 0, read); return cut; } }
+            { using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete)) { int len = (int)Math.Min(maxBytes, Math.Max(0L, fs.Length)); byte[] buf = new byte[len]; int read = 0; while (read < len) { int n = fs.Read(buf, read, len - read); if (n <= 0) break; read += n; } if (read == len) return buf; byte[] cut = new byte[read]; Buffer.BlockCopy(buf, 0, cut, 0, read); return cut; } }
             /// <summary>
             /// Only the first charset= match in the first 16384 bytes counts, even if it belongs to
             /// a nested MIME part.
