@@ -541,11 +541,11 @@ namespace MBoxToPstConverter
                             outFs.WriteByte((byte)bc);
                             while (fs.Position < end)
                             {
-                                int bc2b = fs.ReadByte();
-                                if (bc2b < 0)
+                                int bc2 = fs.ReadByte();
+                                if (bc2 < 0)
                                     break;
-                                outFs.WriteByte((byte)bc2b);
-                                if (bc2b == 10)
+                                outFs.WriteByte((byte)bc2);
+                                if (bc2 == 10)
                                     break;
                             }
                         }
